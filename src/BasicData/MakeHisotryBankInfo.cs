@@ -1,0 +1,11 @@
+using Kingdee.BOS.Core.Bill.PlugIn.Args;
+using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
+using Kingdee.BOS.Orm.DataEntity;
+
+namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.BasicData
+{
+    public class MakeHisotryBankInfo : MakeDataFromBillConvert 
+    {
+
+    }
+}
