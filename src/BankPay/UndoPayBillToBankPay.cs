@@ -1,10 +1,7 @@
 using Kingdee.BOS;
-using Kingdee.BOS.Core.Bill.PlugIn.Args;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.DynamicForm.PlugIn;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
-using Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel;
-using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Validation;
 using System.ComponentModel;
 

@@ -1,4 +1,3 @@
-using Kingdee.BOS.Core.Bill.PlugIn.Args;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
 using Kingdee.BOS.Orm.DataEntity;
 

@@ -16,11 +16,9 @@ using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.ServiceHelper;
 using Kingdee.BOS.Log;
 using System.Data;
-using Kingdee.BOS.OrmEx;
 using Kingdee.K3.FIN.WB.Common.Core.ObjectWB;
 using Kingdee.K3.FIN.WB.Common.Core;
 using Kingdee.K3.FIN.Core;
-using Kingdee.BOS.Contracts;
 using Kingdee.K3.FIN.WB.App.Core;
 namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.Signature
 {

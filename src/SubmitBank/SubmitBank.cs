@@ -11,10 +11,6 @@ using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.Core;
-using Kingdee.BOS.Core.Bill.PlugIn;
-using Kingdee.BOS.Core.BusinessFlow;
-using Kingdee.BOS.Core.BusinessFlow.PlugIn;
-using Kingdee.BOS.Core.BusinessFlow.PlugIn.Args;
 
 namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.SubmitBank
 {

@@ -1,15 +1,11 @@
 using Kingdee.BOS;
-using Kingdee.BOS.Core.Bill;
 using Kingdee.BOS.Core.DynamicForm;
-using Kingdee.BOS.Core.DynamicForm.Operation;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
-using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.ServiceHelper;
 using Kingdee.BOS.Util;
-using Kingdee.K3.FIN.App.Core;
 using Kingdee.K3.FIN.WB.Common.Core;
 using Kingdee.K3.FIN.ServiceHelper;
 using System;
