@@ -82,9 +82,7 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.SubmitBank
                     if (hasPerssion == null || hasPerssion.Count <= 0 || !hasPerssion.Contains(Convert.ToInt64(o[MainOrgField_Id])))
                     {
                         var mess = string.Format(ResManager.LoadKDString("当前组织【{0}】没有“提交银行”权限", "003278000022655", SubSystemType.FIN), (o[MainOrgField] as DynamicObject)["Name"]);
-                        // The message is keyed to the first bill in the batch, not to the bill
-                        // that failed.
-                        OperationResult.OperateResult.Add(new OperateResult() { Message = mess, MessageType = MessageType.None, SuccessStatus = false, Name = ResManager.LoadKDString("自动提交银行", "003278000022656", SubSystemType.FIN), PKValue = e.DataEntitys.FirstOrDefault()["Id"] });
+                        OperationResult.OperateResult.Add(new OperateResult() { Message = mess, MessageType = MessageType.None, SuccessStatus = false, Name = ResManager.LoadKDString("自动提交银行", "003278000022656", SubSystemType.FIN), PKValue = o["Id"] });
                     }
                     else
                     {
