@@ -4,6 +4,7 @@ using Kingdee.BOS.Core.Validation;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.Util;
+using System;
 using System.ComponentModel;
 
 namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.BankPay
@@ -17,6 +18,7 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.BankPay
         public override void OnAddValidators(AddValidatorsEventArgs e)
         {
             base.OnAddValidators(e);
+            e.Validators.Add(new PayBillToBankPayValidate { EntityKey = "FBillHead" });
         }
 
     }
@@ -35,11 +37,9 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.BankPay
             // The entry key is set here on each call, so whatever a caller assigns to EntiryORM is
             // replaced.
             EntiryORM = "PAYBILLENTRY";
-            // Set once outside the loop, so after one bill has a line with an account, later bills
-            // in the batch raise no error.
-            bool isHasTwo = false;
             foreach(ExtendedDataEntity extendedDataEntity in dataEntities)
             {
+                bool isHasTwo = false;
                 DynamicObjectCollection openCheckEntry = extendedDataEntity[EntiryORM] as DynamicObjectCollection;
                 int i = 0;
                 foreach(var row in openCheckEntry)
@@ -60,10 +60,8 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.BankPay
                 if(!isHasTwo)
                 {
                     string errMsg = ResManager.LoadKDString("这些数据中没有一条可以提交银行付款！", "003278000007867", SubSystemType.FI, new object[0]);
-                    var vfo = new ValidationErrorInfo("  ", "0", 0, 0, "0", errMsg, "  ", ErrorLevel.Error);
-                    // The error is attached to the entry collection of the first bill, whichever
-                    // bill lacked an account.
-                    validateContext.AddError(dataEntities[0][EntiryORM], vfo);
+                    var vfo = new ValidationErrorInfo("  ", Convert.ToString(extendedDataEntity["Id"]), extendedDataEntity.DataEntityIndex, 0, Convert.ToString(extendedDataEntity["Id"]), errMsg, "  ", ErrorLevel.Error);
+                    validateContext.AddError(extendedDataEntity[EntiryORM], vfo);
                 }
             }
         }
