@@ -12,8 +12,8 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn
     public class SaveRecBankWhenAudit : AbstractOperationServicePlugIn
     {
         /// <summary>
-        /// Names the entry table the history is read from. Each subclass sets it inside
-        /// EndOperationTransaction.
+        /// Names the entry table the history is read from. Each subclass sets it when it is
+        /// created, so it is known when properties are prepared.
         /// </summary>
         public string BillEntry_ORM { get; set; }
         public override void OnPreparePropertys(PreparePropertysEventArgs e)
@@ -41,9 +41,6 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn
             e.FieldKeys.Add("FRECTUNIT");
             e.FieldKeys.Add("FSwiftCode");
             
-            // At this point BillEntry_ORM has not been set yet, because the subclasses assign it
-            // only later. So this branch picks the settlement organisation field unless the
-            // property was set some other way.
             if (BillEntry_ORM == "PAYSETTLEBILLENTRY")
             {//付款结算单使用的财务组织字段
                 e.FieldKeys.Add("FFUNDSORGID");
@@ -65,32 +62,27 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn
     [Description("付款结算单单审核时候自动保存历史收款方信息")]
     public class SaveRecBankFromPaySettleBill : SaveRecBankWhenAudit
     {
-        public override void EndOperationTransaction(EndOperationTransactionArgs e)
+        public SaveRecBankFromPaySettleBill()
         {
-            // Must be set before the base call, because the base passes it to
-            // SaveHistoryRecBankInfo.
             BillEntry_ORM = "PAYSETTLEBILLENTRY";
-            base.EndOperationTransaction(e);
         }
     }
     [Description("收款退款单审核时候自动保存历史收款方信息")]
     public class SaveRecBankFromRefundBill : SaveRecBankWhenAudit
     {
-        public override void EndOperationTransaction(EndOperationTransactionArgs e)
+        public SaveRecBankFromRefundBill()
         {
             // Selects the refund bill entry table before the history is written.
             BillEntry_ORM = "REFUNDBILLENTRY";
-            base.EndOperationTransaction(e);
         }
     }
     [Description("付款单审核时候自动保存历史收款方信息")]
     public class SaveRecBankFromPayBill : SaveRecBankWhenAudit
     {
-        public override void EndOperationTransaction(EndOperationTransactionArgs e)
+        public SaveRecBankFromPayBill()
         {
             // Selects the payment bill entry table before the history is written.
             BillEntry_ORM = "PAYBILLENTRY";
-            base.EndOperationTransaction(e);
         }
     }
 }
