@@ -14,9 +14,7 @@ namespace Kingdee.BOS
     {
         String,
         Int32,
-        Int64,
-        Decimal,
-        Boolean
+        Int64
     }
 
     public class SqlParam
@@ -24,12 +22,10 @@ namespace Kingdee.BOS
         public SqlParam(string name, KDDbType dbType, object value)
         {
             Name = name;
-            DbType = dbType;
             Value = value;
         }
 
         public string Name { get; }
-        public KDDbType DbType { get; }
         public object Value { get; }
     }
 

@@ -86,7 +86,6 @@ namespace Kingdee.BOS.Core
         public object this[string name]
         {
             get { return DataEntity[name]; }
-            set { DataEntity[name] = value; }
         }
 
         /// <summary>The bills themselves for "FBillHead", else the rows of the entry of that name on each bill.</summary>

@@ -172,7 +172,6 @@ namespace Kingdee.BOS.Core.Validation
 {
     public enum ErrorLevel
     {
-        Warning,
         Error,
         FatalError
     }
@@ -181,24 +180,14 @@ namespace Kingdee.BOS.Core.Validation
     {
         public ValidationErrorInfo(string displayToFieldKey, string billPKID, int dataEntityIndex, int rowIndex, string id, string message, string title, ErrorLevel level)
         {
-            DisplayToFieldKey = displayToFieldKey;
             BillPKID = billPKID;
             DataEntityIndex = dataEntityIndex;
-            RowIndex = rowIndex;
-            Id = id;
             Message = message;
-            Title = title;
-            Level = level;
         }
 
-        public string DisplayToFieldKey { get; }
         public string BillPKID { get; }
         public int DataEntityIndex { get; }
-        public int RowIndex { get; }
-        public string Id { get; }
         public string Message { get; }
-        public string Title { get; }
-        public ErrorLevel Level { get; }
     }
 
     public class ValidateContext

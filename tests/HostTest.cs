@@ -25,6 +25,13 @@ namespace EBankPlugIns.Tests
             DBUtils.Execute(Ctx, sql, values.Select((v, i) => new SqlParam("@p" + i, KDDbType.String, v)).ToList());
         }
 
+        protected static DynamicObjectCollection Entries(params DynamicObject[] rows)
+        {
+            var collection = new DynamicObjectCollection();
+            collection.AddRange(rows);
+            return collection;
+        }
+
         protected DynamicObjectCollection Rows(string sql, params object[] values)
         {
             return DBUtils.ExecuteDynamicObject(Ctx, sql, values.Select((v, i) => new SqlParam("@p" + i, KDDbType.String, v)).ToArray());

@@ -21,12 +21,10 @@ namespace EBankPlugIns.Tests
 
         private static DynamicObject Plan(long id, long currencyId, long orgId, params DynamicObject[] lines)
         {
-            var collection = new DynamicObjectCollection();
-            collection.AddRange(lines);
             return new DynamicObject
             {
                 ["Id"] = id, ["UseOrgId"] = new DynamicObject { ["Id"] = orgId, ["Name"] = "组织" + orgId },
-                ["FCURRENCYID_ID"] = currencyId, ["FCURRENCYID"] = new DynamicObject { ["Name"] = "币别" + currencyId }, ["FBillEntity"] = collection
+                ["FCURRENCYID_ID"] = currencyId, ["FCURRENCYID"] = new DynamicObject { ["Name"] = "币别" + currencyId }, ["FBillEntity"] = Entries(lines)
             };
         }
 

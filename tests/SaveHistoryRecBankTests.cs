@@ -13,9 +13,7 @@ namespace EBankPlugIns.Tests
     {
         private static DynamicObject Bill(string orgKey, long orgId, string entryName, params DynamicObject[] lines)
         {
-            var collection = new DynamicObjectCollection();
-            collection.AddRange(lines);
-            return new DynamicObject { ["Id"] = 1, [orgKey] = orgId, [entryName] = collection };
+            return new DynamicObject { ["Id"] = 1, [orgKey] = orgId, [entryName] = Entries(lines) };
         }
 
         private static DynamicObject Payee(string account, string name)

@@ -33,9 +33,7 @@ namespace EBankPlugIns.Tests
 
         private static DynamicObject Bill(long id, string entryName, params DynamicObject[] lines)
         {
-            var collection = new DynamicObjectCollection();
-            collection.AddRange(lines);
-            return new DynamicObject { ["Id"] = id, [entryName] = collection };
+            return new DynamicObject { ["Id"] = id, [entryName] = Entries(lines) };
         }
 
         private static DynamicObject Line(long id, long settleTypeId = 1)

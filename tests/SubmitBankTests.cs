@@ -42,12 +42,10 @@ namespace EBankPlugIns.Tests
 
         private static DynamicObject Bill(long id, string entryName, long orgId, params DynamicObject[] lines)
         {
-            var lineCollection = new DynamicObjectCollection();
-            lineCollection.AddRange(lines);
             return new DynamicObject
             {
                 ["Id"] = id, ["BILLNo"] = "PAY" + id, ["PAYORGID_Id"] = orgId, ["PAYORGID"] = new DynamicObject { ["Id"] = orgId, ["Name"] = "组织" + orgId },
-                [entryName] = lineCollection
+                [entryName] = Entries(lines)
             };
         }
 
@@ -135,10 +133,10 @@ namespace EBankPlugIns.Tests
         }
 
         [Theory]
-        [InlineData("AP_PAYBILL", "PAYBILLENTRY", "明细")]
-        [InlineData("AR_REFUNDBILL", "REFUNDBILLENTRY", "明细")]
-        [InlineData("SC_PAYSETTLEBILL", "PAYSETTLEBILLENTRY", "付款明细")]
-        public void CompanyPayeeCannotBePaidByAgency(string formId, string entryName, string lineName)
+        [InlineData("AP_PAYBILL", "PAYBILLENTRY")]
+        [InlineData("AR_REFUNDBILL", "REFUNDBILLENTRY")]
+        [InlineData("SC_PAYSETTLEBILL", "PAYSETTLEBILLENTRY")]
+        public void CompanyPayeeCannotBePaidByAgency(string formId, string entryName)
         {
             AbstractOperationServicePlugIn plugIn = formId == "AP_PAYBILL" ? new PayBillSubmitBank() : formId == "AR_REFUNDBILL" ? new RefundBillSubmitBank() : new PaySettleBillSubmitBank();
             AutoSubmit(100, formId);
