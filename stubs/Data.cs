@@ -84,6 +84,20 @@ namespace Kingdee.BOS
             }
         }
 
+        /// <summary>Runs the statements, each with its parameters, in one transaction.</summary>
+        public static void ExecuteAll(Context ctx, IEnumerable<(string Sql, IEnumerable<SqlParam> Parameters)> statements)
+        {
+            using (var connection = Open(ctx))
+            using (var transaction = connection.BeginTransaction())
+            {
+                foreach (var statement in statements)
+                {
+                    Command(connection, statement.Sql, statement.Parameters).ExecuteNonQuery();
+                }
+                transaction.Commit();
+            }
+        }
+
         public static DynamicObjectCollection Query(Context ctx, string sql, IEnumerable<SqlParam> parameters)
         {
             var rows = new DynamicObjectCollection();
@@ -131,15 +145,7 @@ namespace Kingdee.BOS.App.Data
         /// <summary>Runs the statements in one transaction.</summary>
         public static void ExecuteBatch(Context ctx, List<string> sqls, int batchSize)
         {
-            using (var connection = HostDb.Open(ctx))
-            using (var transaction = connection.BeginTransaction())
-            {
-                foreach (var sql in sqls)
-                {
-                    HostDb.Command(connection, sql, null).ExecuteNonQuery();
-                }
-                transaction.Commit();
-            }
+            HostDb.ExecuteAll(ctx, sqls.Select(sql => (sql, Enumerable.Empty<SqlParam>())));
         }
 
         public static void BatchUpdate(Context ctx, BatchSqlParam param, string sql)
@@ -148,15 +154,7 @@ namespace Kingdee.BOS.App.Data
             string where = string.Join(" AND ", param.WhereExpressions.Select(x => x.Key + "=@" + x.Value));
             string update = string.Format("UPDATE {0} SET {1} WHERE {2}", param.TableName, set, where);
             var columns = param.SetExpressions.Concat(param.WhereExpressions).Select(x => x.Value).ToList();
-            using (var connection = HostDb.Open(ctx))
-            using (var transaction = connection.BeginTransaction())
-            {
-                foreach (DataRow row in param.Data.Rows)
-                {
-                    HostDb.Command(connection, update, columns.Select(c => new SqlParam("@" + c, KDDbType.String, row[c]))).ExecuteNonQuery();
-                }
-                transaction.Commit();
-            }
+            HostDb.ExecuteAll(ctx, param.Data.Rows.Cast<DataRow>().Select(row => (update, columns.Select(c => new SqlParam("@" + c, KDDbType.String, row[c])))));
         }
     }
 }

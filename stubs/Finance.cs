@@ -88,10 +88,11 @@ namespace Kingdee.K3.FIN.App.Core
                     }
                 }
                 var parameters = values.Keys.Select((c, i) => new SqlParam("@p" + i, KDDbType.String, values[c])).ToList();
+                parameters.Add(new SqlParam("@id", KDDbType.Int64, data["Id"]));
                 string set = string.Join(",", values.Keys.Select((c, i) => c + "=@p" + i));
-                if (HostDb.Execute(ctx, string.Format("UPDATE {0} SET {1} WHERE FID=@p{2}", table, set, values.Keys.ToList().IndexOf("FID")), parameters) == 0)
+                if (HostDb.Execute(ctx, string.Format("UPDATE {0} SET {1} WHERE FID=@id", table, set), parameters) == 0)
                 {
-                    HostDb.Execute(ctx, string.Format("INSERT INTO {0} ({1}) VALUES ({2})", table, string.Join(",", values.Keys), string.Join(",", parameters.Select(p => p.Name))), parameters);
+                    HostDb.Execute(ctx, string.Format("INSERT INTO {0} ({1}) VALUES ({2})", table, string.Join(",", values.Keys), string.Join(",", values.Keys.Select((c, i) => "@p" + i))), parameters);
                 }
             }
         }
