@@ -145,9 +145,11 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn
             {
                 return;
             }
-            // Rebuilt on each call so entry ids from an earlier call never reach the bank
-            // submission.
+            // Rebuilt on each call so entry ids and check outcomes from an earlier call never
+            // reach this submission.
             dicFidEntryIds = new Dictionary<long, List<long>>();
+            isCheck = false;
+            isVerifySuccess = true;
             string payType = "";
             // These forms always use pay type "A". Any other form leaves it empty, so each entry's
             // own FPayType is passed to the check instead.
@@ -262,16 +264,15 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn
                 {
                     foreach (var item in r.OperateResult)
                     {
-                        // Every result from the bank service is recorded against the first bill's
-                        // id, whichever bill it concerns. Success is shown as Attention and
-                        // failure as Normal.
+                        // Each result from the bank service is recorded against the bill it
+                        // concerns. Success is shown as Attention and failure as Normal.
                         this.OperationResult.OperateResult.Add(new OperateResult()
                         {
                             Message = item.Message,
                             MessageType = item.SuccessStatus ? MessageType.Attention : MessageType.Normal,
                             SuccessStatus = item.SuccessStatus,
                             Name = item.Name,
-                            PKValue = e.DataEntitys.FirstOrDefault()["Id"]
+                            PKValue = item.PKValue
                         });
                     }
                 }
@@ -279,7 +280,7 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn
         }
 
         /// <summary>
-        /// Starts true and is only ever set to false by the loop above.
+        /// Reset to true at the start of each submission and set to false by the loop above.
         /// </summary>
         protected bool isVerifySuccess = true;
 

@@ -85,12 +85,16 @@ namespace EBankPlugIns.Tests
         [Fact]
         public void IncompleteLineBlocksTheWholeBatch()
         {
-            var result = AuditPayBills(PayBill(1, Line(11, 1), Line(12, 2, accountName: "")), PayBill(2, Line(21, 1)));
+            var plugIn = new PayBillSubmitBank();
+            var result = Audit(plugIn, "AP_PAYBILL", "付款单", null, PayBill(1, Line(11, 1), Line(12, 2, accountName: "")), PayBill(2, Line(21, 1)));
 
             var error = Assert.Single(result.OperateResult);
             Assert.Equal("提交银行校验错误", error.Name);
             Assert.Equal("付款单PAY1，明细中的序号为2的分录行，对应的对方账户名称录入不完整，请先补充完整后再提交银行。", error.Message);
             Assert.Empty(Payments());
+
+            Audit(plugIn, "AP_PAYBILL", "付款单", null, PayBill(3, Line(31, 1)));
+            Assert.Equal(new[] { "AP_PAYBILL/3/31/WB_PayBillToBankPay_Entry" }, Payments());
         }
 
         [Fact]

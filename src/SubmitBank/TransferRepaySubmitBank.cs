@@ -68,6 +68,8 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.SubmitBank
                 return;
             }
             dicFidEntryIds = new Dictionary<long, List<long>>();
+            this.isCheck = false;
+            this.isVerifySuccess = true;
             var payType = "A";
             foreach (var o in e.DataEntitys)
             {
@@ -131,9 +133,9 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.SubmitBank
                 {
                     foreach (OperateResult result in oprResult.OperateResult)
                     {
-                        // Results from the bank service are re-keyed to the first bill's Id; a
-                        // failed result is shown as a Normal message.
-                        OperationResult.OperateResult.Add(new OperateResult() { Message = result.Message, MessageType = result.SuccessStatus == true ? MessageType.None : MessageType.Normal, SuccessStatus = result.SuccessStatus, Name = result.Name, PKValue = e.DataEntitys.FirstOrDefault()["Id"] });
+                        // Each result from the bank service stays keyed to its own bill; a failed
+                        // result is shown as a Normal message.
+                        OperationResult.OperateResult.Add(new OperateResult() { Message = result.Message, MessageType = result.SuccessStatus == true ? MessageType.None : MessageType.Normal, SuccessStatus = result.SuccessStatus, Name = result.Name, PKValue = result.PKValue });
                     }
                 }
 
