@@ -58,6 +58,9 @@ namespace EBankPlugIns.Tests
         public void LineOfCollectionBillTypeNeedsBusinessTypeAndPurpose()
         {
             Assert.Equal(new[] { "账号账户6333的方案业务类型和收款用途必填" }, Errors(new ReceiveFromBankPlanSave(), Plan(2, 1, 100, Line(1, "6333", purpose: " "))));
+            var noAccount = Line(1, "6333", purpose: " ");
+            noAccount["FBANKACCOUNTID"] = null;
+            Assert.Equal(new[] { "账号的方案业务类型和收款用途必填" }, Errors(new ReceiveFromBankPlanSave(), Plan(2, 1, 100, noAccount)));
         }
 
         [Fact]

@@ -83,9 +83,9 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.ReceiveFromBankPlan
                         if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(entity["FBUSINESSTYPE"])||
                             ObjectUtils.IsNullOrEmptyOrWhiteSpace(entity["FPURPOSEID"]))
                         {
-                            // The message names the row's bank account, so a row of these bill
-                            // types with no account selected cannot build its message.
-                            string errInfo = string.Format(ResManager.LoadKDString("账号{0}的方案业务类型和收款用途必填", "003278000036564", SubSystemType.FIN), (entity["FBANKACCOUNTID"] as DynamicObject)["Name"]);
+                            // The message names the row's bank account; a row with no account
+                            // selected leaves the name empty.
+                            string errInfo = string.Format(ResManager.LoadKDString("账号{0}的方案业务类型和收款用途必填", "003278000036564", SubSystemType.FIN), (entity["FBANKACCOUNTID"] as DynamicObject)?["Name"]);
                             ValidationErrorInfo info = new ValidationErrorInfo(
                                 "FBILLTYPEID",
                                 Convert.ToString(extendedDataEntity["Id"]), extendedDataEntity.DataEntityIndex,
