@@ -83,8 +83,9 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn
             }
             if(list.Count > 0)
             {
-                // 保存
-                AppServiceContext.SaveService.Save(this.Context, list.ToArray());
+                // 保存；保存未通过的回单随匹配结果一并报告
+                var saveResult = AppServiceContext.SaveService.Save(this.Context, list.ToArray());
+                OperationResult.ValidationErrors.AddRange(saveResult.ValidationErrors);
             }
         }
         public override void InitializeOperationResult(IOperationResult result)

@@ -4,8 +4,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Kingdee.BOS;
+using Kingdee.BOS.Core.DynamicForm;
+using Kingdee.BOS.Core.Validation;
 using Kingdee.BOS.ServiceHelper;
 using Kingdee.BOS.Orm.DataEntity;
+using Microsoft.Data.Sqlite;
 
 namespace Kingdee.K3.FIN.ServiceHelper
 {
@@ -70,9 +73,11 @@ namespace Kingdee.K3.FIN.App.Core
     {
         /// <summary>Writes each object's plain values to the table of its type, keyed by its id
         /// (column FID). A value goes to the column of its name, else of its name with a leading F;
-        /// values without a column are left out.</summary>
-        public void Save(Context ctx, DynamicObject[] dataEntities)
+        /// values without a column are left out. An object the database refuses is left unsaved
+        /// and reported as a validation error of the result.</summary>
+        public IOperationResult Save(Context ctx, DynamicObject[] dataEntities)
         {
+            IOperationResult result = new OperationResult();
             foreach (var data in dataEntities)
             {
                 string table = data.DynamicObjectType.Name;
@@ -90,11 +95,20 @@ namespace Kingdee.K3.FIN.App.Core
                 var parameters = values.Keys.Select((c, i) => new SqlParam("@p" + i, KDDbType.String, values[c])).ToList();
                 parameters.Add(new SqlParam("@id", KDDbType.Int64, data["Id"]));
                 string set = string.Join(",", values.Keys.Select((c, i) => c + "=@p" + i));
-                if (HostDb.Execute(ctx, string.Format("UPDATE {0} SET {1} WHERE FID=@id", table, set), parameters) == 0)
+                try
                 {
-                    HostDb.Execute(ctx, string.Format("INSERT INTO {0} ({1}) VALUES ({2})", table, string.Join(",", values.Keys), string.Join(",", values.Keys.Select((c, i) => "@p" + i))), parameters);
+                    if (HostDb.Execute(ctx, string.Format("UPDATE {0} SET {1} WHERE FID=@id", table, set), parameters) == 0)
+                    {
+                        HostDb.Execute(ctx, string.Format("INSERT INTO {0} ({1}) VALUES ({2})", table, string.Join(",", values.Keys), string.Join(",", values.Keys.Select((c, i) => "@p" + i))), parameters);
+                    }
+                }
+                catch (SqliteException ex)
+                {
+                    string id = Convert.ToString(data["Id"]);
+                    result.ValidationErrors.Add(new ValidationErrorInfo("", id, 0, 0, id, ex.Message, "", ErrorLevel.Error));
                 }
             }
+            return result;
         }
     }
 }

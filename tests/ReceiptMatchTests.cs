@@ -35,5 +35,19 @@ namespace EBankPlugIns.Tests
             Assert.Equal(new[] { "1/1/PAY7/L1/K1", "2/0///", "3/1/REF8/L3/K3" },
                 Rows("SELECT * FROM T_WB_RECEIPT ORDER BY FID").Select(r => string.Join("/", r["FID"], r["FMATCHED"], r["FSRCBILLNO"], r["FFLOWNO"], r["FKDRETFLAG"])));
         }
+
+        [Fact]
+        public void ReceiptTheSaveRefusesIsReported()
+        {
+            Sql("INSERT INTO T_WB_TRADEDETAIL (FID, FACCOUNTID, FDETAILNO, FSRCBILLNO) VALUES (1, 10, 'D1', 'PAY7')");
+            Sql("CREATE TRIGGER T_WB_RECEIPT_LOCKED BEFORE UPDATE ON T_WB_RECEIPT BEGIN SELECT RAISE(ABORT, '回单已锁定'); END");
+
+            var result = HostRunner.Run(new ReceiptMatch(), Ctx, new BusinessInfo("WB_Receipt", "电子回单"), null, Receipt(1, 10, "D1"));
+
+            var error = Assert.Single(result.ValidationErrors);
+            Assert.Equal("1", error.BillPKID);
+            Assert.Contains("回单已锁定", error.Message);
+            Assert.Equal(0L, Rows("SELECT FMATCHED FROM T_WB_RECEIPT").Single()["FMATCHED"]);
+        }
     }
 }
