@@ -94,11 +94,11 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.Signature
             {
                 // Only bills whose settlement type has TYPE "2" and IsSupBankPay true are signed.
                 // This form is signed per header, not per entry.
-                List<DynamicObject> obj = e.DataEntitys.Where(x => Convert.ToString((x[this.SettleType] as DynamicObject)["TYPE"]) == "2" && Convert.ToBoolean((x[this.SettleType] as DynamicObject)["IsSupBankPay"])).ToList();
+                List<DynamicObject> bills = e.DataEntitys.Where(x => Convert.ToString((x[this.SettleType] as DynamicObject)["TYPE"]) == "2" && Convert.ToBoolean((x[this.SettleType] as DynamicObject)["IsSupBankPay"])).ToList();
                 // When no bill qualifies, the method returns before any query or update runs.
-                if (obj.Count == 0) return;
+                if (bills.Count == 0) return;
                 //筛选主键
-                List<long> pks = obj.Select(x => Convert.ToInt64(x["Id"])).ToList();
+                List<long> pks = bills.Select(x => Convert.ToInt64(x["Id"])).ToList();
                 //组织过滤条件
                 string filter = string.Format("FID IN ({0})", string.Join(",", pks));
                 //组织sql查询列
@@ -128,14 +128,14 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.Signature
                     }
                     // The signature is logged together with its source string, so a later mismatch
                     // can be traced to the field values that produced it.
-                    var sent = CommonFunction.GetPaymentInfoSignature(source.ToString());
+                    var signature = CommonFunction.GetPaymentInfoSignature(source.ToString());
                     Logger.Info(LogSubSystem.PAY.ToString(), string.Format("审核时签名 - {0} - {1} - source: {2} - signature: {3}",
                         Convert.ToString(data["FBILLNO"]),
                         Convert.ToString(data["FID"]),
                         source.ToString(),
-                        sent));
+                        signature));
                     DataRow row = dt.NewRow();
-                    row[0] = sent;
+                    row[0] = signature;
                     // The key is written as Int32 to match the Int32 where expression of the batch
                     // update.
                     row[1] = Convert.ToInt32(data["FID"]);
@@ -178,20 +178,20 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.Signature
                         // For other forms the settlement type is kept on each entry. The ids are
                         // checked against BD_SETTLETYPE in one query, using the same TYPE "2" and
                         // IsSupBankPay rule.
-                        var settles = entrys.Select(x => Convert.ToInt64(x[this.SettleType + "_Id"])).ToList();
-                        var settleFilter = $"FTYPE='2' AND FIsSupBankPay=1 AND FId IN ({string.Join(",", settles)})";
-                        QueryBuilderParemeter queryBuilder1 = new QueryBuilderParemeter
+                        var settleTypeIds = entrys.Select(x => Convert.ToInt64(x[this.SettleType + "_Id"])).ToList();
+                        var settleFilter = $"FTYPE='2' AND FIsSupBankPay=1 AND FId IN ({string.Join(",", settleTypeIds)})";
+                        QueryBuilderParemeter settleQueryBuilder = new QueryBuilderParemeter
                         {
                             FormId = "BD_SETTLETYPE",
                             SelectItems = SelectorItemInfo.CreateItems("FId"),
                             FilterClauseWihtKey = settleFilter
                         };
                         //查询
-                        var settleds = QueryServiceHelper.GetDynamicObjectCollection(this.Context, queryBuilder1);
-                        var settlels=settleds.Select(x=>Convert.ToInt64(x["FId"])).ToList();
+                        var bankPaySettleTypes = QueryServiceHelper.GetDynamicObjectCollection(this.Context, settleQueryBuilder);
+                        var bankPaySettleTypeIds=bankPaySettleTypes.Select(x=>Convert.ToInt64(x["FId"])).ToList();
                         // Keeps only entries whose settlement type passed the query, then takes
                         // their entry ids.
-                        var entrypk = entrys.Where(x => settlels.Contains(Convert.ToInt64(x[this.SettleType + "_Id"]))).Select((x => Convert.ToInt64(x["Id"]))).ToList();
+                        var entrypk = entrys.Where(x => bankPaySettleTypeIds.Contains(Convert.ToInt64(x[this.SettleType + "_Id"]))).Select(x => Convert.ToInt64(x["Id"])).ToList();
                         pks.AddRange(entrypk);
                     }
                 }
@@ -222,14 +222,14 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.Signature
                         // branches are built the same way.
                         source.AppendFormat("{0}$", Convert.ToString(data[item.FieldKey]));
                     }
-                    var sent = CommonFunction.GetPaymentInfoSignature(source.ToString());
+                    var signature = CommonFunction.GetPaymentInfoSignature(source.ToString());
                     Logger.Info(LogSubSystem.PAY.ToString(), string.Format("审核时签名 - {0} - {1} - source: {2} - signature: {3}",
                         Convert.ToString(data["FBILLNO"]),
                         Convert.ToString(data[Entry_FEntryID]),
                         source.ToString(),
-                        sent));
+                        signature));
                     DataRow row = dt.NewRow();
-                    row[0] = sent;
+                    row[0] = signature;
                     row[1] = Convert.ToInt32(data[Entry_FEntryID]);
                     dt.Rows.Add(row);
                 }
