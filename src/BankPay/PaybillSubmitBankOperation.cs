@@ -27,22 +27,22 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.BankPay
     /// </summary>
     public class PayBillToBankPayValidate : AbstractValidator
     {
-        public string EntiryORM { get; set; }
+        public string EntryORM { get; set; }
         public override void Validate(Kingdee.BOS.Core.ExtendedDataEntity[] dataEntities, ValidateContext validateContext, BOS.Context ctx)
         {
             if(dataEntities == null)
             {
                 return;
             }
-            // The entry key is set here on each call, so whatever a caller assigns to EntiryORM is
+            // The entry key is set here on each call, so whatever a caller assigns to EntryORM is
             // replaced.
-            EntiryORM = "PAYBILLENTRY";
+            EntryORM = "PAYBILLENTRY";
             foreach(ExtendedDataEntity extendedDataEntity in dataEntities)
             {
-                bool isHasTwo = false;
-                DynamicObjectCollection openCheckEntry = extendedDataEntity[EntiryORM] as DynamicObjectCollection;
+                bool hasOppositeAccount = false;
+                DynamicObjectCollection payEntry = extendedDataEntity[EntryORM] as DynamicObjectCollection;
                 int i = 0;
-                foreach(var row in openCheckEntry)
+                foreach(var row in payEntry)
                 {
                     //对方账号不为空
                     if(row["OPPOSITEBANKACCOUNT"] != null && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(row["OPPOSITEBANKACCOUNT"]))
@@ -52,16 +52,16 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.BankPay
                         // the scan.
                         if(i > 0)
                         {
-                            isHasTwo = true;
+                            hasOppositeAccount = true;
                             break;
                         }
                     }
                 }
-                if(!isHasTwo)
+                if(!hasOppositeAccount)
                 {
                     string errMsg = ResManager.LoadKDString("这些数据中没有一条可以提交银行付款！", "003278000007867", SubSystemType.FI, new object[0]);
                     var vfo = new ValidationErrorInfo("  ", Convert.ToString(extendedDataEntity["Id"]), extendedDataEntity.DataEntityIndex, 0, Convert.ToString(extendedDataEntity["Id"]), errMsg, "  ", ErrorLevel.Error);
-                    validateContext.AddError(extendedDataEntity[EntiryORM], vfo);
+                    validateContext.AddError(extendedDataEntity[EntryORM], vfo);
                 }
             }
         }
