@@ -17,11 +17,11 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.BillConvert
         {
             base.AfterConvert(e);
             // Each converted target bill's head, whose statement entries are read below.
-            ExtendedDataEntity[] FBillHeadEnties = e.Result.FindByEntityKey(FBillHead);
-            for (int i = 0; i < FBillHeadEnties.Length; i++)
+            ExtendedDataEntity[] billHeads = e.Result.FindByEntityKey(FBillHead);
+            for (int i = 0; i < billHeads.Length; i++)
             {
-                DynamicObjectCollection openCheckEntry = FBillHeadEnties[i]["CN_BANKACNTSTATEENTRY"] as DynamicObjectCollection;
-                foreach (var row in openCheckEntry)
+                DynamicObjectCollection statementEntry = billHeads[i]["CN_BANKACNTSTATEENTRY"] as DynamicObjectCollection;
+                foreach (var row in statementEntry)
                 {
                     // Drops the time part by formatting the date and parsing it back, so 2-Mar
                     // 14:35 becomes 2-Mar 00:00. This relies on the current culture's short date
