@@ -96,23 +96,23 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.BillConvert
                 var dy = Kingdee.K3.FIN.ServiceHelper.CommonServiceHelper.GetDefCurrencyAndExchangeTypeByBizOrgID(this.Context, Convert.ToInt64(row.DataEntity["FPAYORGID_Id"]), 0);
                 if(dy != null)
                 {
-                    var currencyId1 = Convert.ToInt64(row.DataEntity["CURRENCYID_Id"]);
-                    var currencyId2 = Convert.ToInt64(dy["FCyForID"]);
+                    var currencyId = Convert.ToInt64(row.DataEntity["CURRENCYID_Id"]);
+                    var mainBookCurId = Convert.ToInt64(dy["FCyForID"]);
                     var exchangeTypeId = Convert.ToInt64(dy["FRateType"]);
                     var funDate = new DateTime?(Convert.ToDateTime(row.DataEntity["Date"]));
-                    row.DataEntity["MainBookCurId_Id"] = currencyId2;
-                    if(currencyId2 != 0)
+                    row.DataEntity["MainBookCurId_Id"] = mainBookCurId;
+                    if(mainBookCurId != 0)
                     {
-                        row.DataEntity["MainBookCurId"] = Kingdee.K3.FIN.Core.FINCommonFunc.GetDynamicObject(this.Context, currencyId2, "BD_Currency");
+                        row.DataEntity["MainBookCurId"] = Kingdee.K3.FIN.Core.FINCommonFunc.GetDynamicObject(this.Context, mainBookCurId, "BD_Currency");
                     }
                     row.DataEntity["ExchangeTypeId_Id"] = exchangeTypeId;
                     // A missing currency, or the same currency as the book currency, needs no
                     // conversion, so the rate is 1.
-                    if(currencyId1 == 0L || currencyId1.Equals(currencyId2))
+                    if(currencyId == 0L || currencyId.Equals(mainBookCurId))
                     {
                         row.DataEntity["ExchangeRate"] = 1;
                     }
-                    else if(!funDate.HasValue || !funDate.HasValue)
+                    else if(!funDate.HasValue)
                     {
                         row.DataEntity["ExchangeRate"] = 0;
                     }
@@ -120,9 +120,9 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.BillConvert
                     {
                         // A business rate between the note currency and the book currency on the
                         // bill date.
-                        row.DataEntity["ExchangeRate"] = Kingdee.K3.FIN.ServiceHelper.CommonServiceHelper.GetExchangeBusRate(this.Context, currencyId1, currencyId2, exchangeTypeId, funDate.Value);
+                        row.DataEntity["ExchangeRate"] = Kingdee.K3.FIN.ServiceHelper.CommonServiceHelper.GetExchangeBusRate(this.Context, currencyId, mainBookCurId, exchangeTypeId, funDate.Value);
                     }
-                    var curs = Kingdee.K3.FIN.App.Core.CommonFunction.GetCurrencyData(this.Context, currencyId2);
+                    var curs = Kingdee.K3.FIN.App.Core.CommonFunction.GetCurrencyData(this.Context, mainBookCurId);
                     // Two decimals with ordinary rounding are used when the book currency has no
                     // precision data.
                     int amountDigits = 2;
