@@ -52,7 +52,7 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.ReceiveFromBankPlan
             {
                 foreach (ExtendedDataEntity extendedDataEntity in dataEntities)
                 {
-                    long currentcyid = Convert.ToInt64(extendedDataEntity["FCURRENCYID_ID"]);
+                    long currencyId = Convert.ToInt64(extendedDataEntity["FCURRENCYID_ID"]);
                     detailEntity = extendedDataEntity["FBillEntity"] as DynamicObjectCollection;
                     // The plan's own id is excluded from the match below, so re-saving or
                     // approving a plan does not clash with its own stored copy.
@@ -65,13 +65,13 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.ReceiveFromBankPlan
                             accountNo = Convert.ToString(objAccount["Number"]);
                             // A clash needs the same account number and the same head currency.
                             // The same account under a different currency is allowed.
-                            var filterColle = exists.Where(o => Convert.ToInt64(o["fid"]) !=fid &&Convert.ToString(o["ACCNUMBER"]) == accountNo && Convert.ToInt64(o["FCURRENCYID"]) == currentcyid).ToList();
-                            if (filterColle != null && filterColle.Count > 0)
+                            var clashingPlans = exists.Where(o => Convert.ToInt64(o["fid"]) !=fid &&Convert.ToString(o["ACCNUMBER"]) == accountNo && Convert.ToInt64(o["FCURRENCYID"]) == currencyId).ToList();
+                            if (clashingPlans != null && clashingPlans.Count > 0)
                             {
                                 string errInfo = string.Format("银行账号【{0}】+币别【{1}】已存在 【{2}】的方案中，不能重复！",
                                     (entity["FBANKACCOUNTID"] as DynamicObject)["NUMBER"],
                                     (extendedDataEntity["FCURRENCYID"] as DynamicObject)["Name"],
-                                    filterColle.FirstOrDefault()["FNUMBER"]);
+                                    clashingPlans.FirstOrDefault()["FNUMBER"]);
                                 ValidationErrorInfo info = new ValidationErrorInfo(
                                     "FBANKACCOUNTID",
                                     Convert.ToString(extendedDataEntity["Id"]), extendedDataEntity.DataEntityIndex,

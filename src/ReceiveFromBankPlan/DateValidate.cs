@@ -50,7 +50,7 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.ReceiveFromBankPlan
                         DateTime dt = Convert.ToDateTime(entity["FLastDate"]);
                         // An equal date passes. For example, a start date of 2020-01-01 rejects a
                         // row dated 2019-12-31 and accepts 2020-01-01.
-                        if (Convert.ToDateTime(startDate) > Convert.ToDateTime(dt))
+                        if (Convert.ToDateTime(startDate) > dt)
                         {
                             string errInfo = string.Format(ResManager.LoadKDString("第{0}行明细开始日期必须大于等于收款组织的启用日期", "003278000036563", SubSystemType.FIN), entity["Seq"]);
                             ValidationErrorInfo info = new ValidationErrorInfo(
