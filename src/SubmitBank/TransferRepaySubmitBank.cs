@@ -78,10 +78,10 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.SubmitBank
                 // bills from different organisations in one batch can be treated differently.
                 if (autoSubmit)
                 {
-                    var hasPerssion = CommonServiceHelper.GetPermissionOrgIdList(Context, SourceFormId, "79d69c5c3b41464fbcc36759f651e147");
+                    var permissionOrgIds = CommonServiceHelper.GetPermissionOrgIdList(Context, SourceFormId, "79d69c5c3b41464fbcc36759f651e147");
                     // A null or empty permission list is treated as having no permission for every
                     // organisation.
-                    if (hasPerssion == null || hasPerssion.Count <= 0 || !hasPerssion.Contains(Convert.ToInt64(o[MainOrgField_Id])))
+                    if (permissionOrgIds == null || permissionOrgIds.Count <= 0 || !permissionOrgIds.Contains(Convert.ToInt64(o[MainOrgField_Id])))
                     {
                         var mess = string.Format(ResManager.LoadKDString("当前组织【{0}】没有“提交银行”权限", "003278000022655", SubSystemType.FIN), (o[MainOrgField] as DynamicObject)["Name"]);
                         OperationResult.OperateResult.Add(new OperateResult() { Message = mess, MessageType = MessageType.None, SuccessStatus = false, Name = ResManager.LoadKDString("自动提交银行", "003278000022656", SubSystemType.FIN), PKValue = o["Id"] });
