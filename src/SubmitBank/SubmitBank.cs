@@ -277,7 +277,7 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.SubmitBank
                    
                     Warning += ResManager.LoadKDString("收款类型为企业，不能走代理支付，请修改收款类型或者支付类型！", "003278000040030", SubSystemType.FIN);
                     // The refusal always fails the line, even if every bank field is complete.
-                    bIsOK = false;;
+                    bIsOK = false;
                 }
             }
             return Warning;
@@ -375,7 +375,7 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.SubmitBank
 
                     Warning += ResManager.LoadKDString("收款类型为企业，不能走代理支付，请修改收款类型或者支付类型！", "003278000040030", SubSystemType.FIN);
                     // The refusal fails the line independently of the field checks.
-                    bIsOK = false; ;
+                    bIsOK = false;
                 }
             }
             return Warning;
@@ -468,7 +468,7 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.SubmitBank
 
                     Warning += ResManager.LoadKDString("收款类型为企业，不能走代理支付，请修改收款类型或者支付类型！", "003278000040030", SubSystemType.FIN);
                     // The refusal fails the line even when all bank fields are filled.
-                    bIsOK = false; ;
+                    bIsOK = false;
                 }
             }
             return Warning;
