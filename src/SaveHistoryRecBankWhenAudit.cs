@@ -55,8 +55,8 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn
         {
             base.EndOperationTransaction(e);
             //保存历史收款方信息
-            GenDataBasic msg = new SaveHistoryRecBankInfo(e.DataEntitys, BillEntry_ORM);
-            msg.AutoGenData(this.Context);
+            GenDataBasic generator = new SaveHistoryRecBankInfo(e.DataEntitys, BillEntry_ORM);
+            generator.AutoGenData(this.Context);
         }
     }
     [Description("付款结算单单审核时候自动保存历史收款方信息")]

@@ -37,15 +37,15 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.Sym
             base.BeginOperationTransaction(e);
             // Only accounts that support banking, have account type 0, and are used by the same
             // organisation that created them are removed from the banking service.
-            var dics = e.DataEntitys.Where(d => Convert.ToBoolean(d["FIsSupBank"])
+            var accounts = e.DataEntitys.Where(d => Convert.ToBoolean(d["FIsSupBank"])
                 && Convert.ToInt32(d["FACCOUNTTYPE"]) == 0
                 && Convert.ToInt64(d["CreateOrgId_ID"]) == Convert.ToInt64(d["UseOrgId_ID"]))
                 .Select(d => new KeyValuePair<long, string>(Convert.ToInt64(d["UseOrgId_Id"]), Convert.ToString(d["Number"]))).ToList();
-            if (dics.Count > 0)
+            if (accounts.Count > 0)
             {
                 // The service result replaces the operation's result list outright; when no
                 // account qualifies the list is left untouched.
-                this.OperationResult.OperateResult = EbankSubmitServiceHelper.DelAccountBatch(this.Context, dics, null);
+                this.OperationResult.OperateResult = EbankSubmitServiceHelper.DelAccountBatch(this.Context, accounts, null);
             }
         }
     }
