@@ -36,7 +36,7 @@ namespace Kingdee.K3.FIN.WB.App.ServicePlugIn.BankTradeDeTail
                 {
                     // Only an entry still marked as exported and tagged with this detail's ID is
                     // reset. Quotes in the ID are doubled before it goes into the SQL text.
-                    var sql = string.Format("  UPDATE T_CN_BANKACNTSTATEENTRY SET FISExportRECEIVEBILL='0' , FCHECKCODE=' '  WHERE FISExportRECEIVEBILL='1' and  FCHECKCODE='{0}' AND FENTRYID={1}", Convert.ToString(dy["ID"]).Replace("'", "''"), (Convert.ToInt64(dy["FBILLENTRYID"])));
+                    var sql = string.Format("  UPDATE T_CN_BANKACNTSTATEENTRY SET FISExportRECEIVEBILL='0' , FCHECKCODE=' '  WHERE FISExportRECEIVEBILL='1' and  FCHECKCODE='{0}' AND FENTRYID={1}", Convert.ToString(dy["ID"]).Replace("'", "''"), Convert.ToInt64(dy["FBILLENTRYID"]));
                     sqllist.Add(sql);
                 }
             }
